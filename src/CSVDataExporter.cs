@@ -24,7 +24,7 @@ namespace Agilent.B1500.Transport.CSVExport
         private StreamWriter currentStream;
         private bool bAppendMode;
         private bool bRedirectionExists;
-        private ArrayList functionDataNames;
+        private ArrayList functionDataNames = new ArrayList();
         private string redirectionFileName = string.Empty;
         private string prefixQuotation = string.Empty;
         private string suffixQuotation = string.Empty;
@@ -1685,8 +1685,7 @@ namespace Agilent.B1500.Transport.CSVExport
                 }
             }
 
-            // Function data names are always appended. FunctionDataNames must be assigned before
-            // exporting, because Count is read unconditionally.
+            // Function data names are always appended; none unless a caller set FunctionDataNames.
             int nNames = this.functionDataNames.Count;
             for (int i = 0; i < nNames; i++)
             {
