@@ -317,8 +317,9 @@ namespace Agilent.B1500.Transport.CSVExport
         {
             try
             {
-                // Only the first call in this object's life opens the side file. The
-                // identification and setup sections, when both redirected, share that writer.
+                // Only the first call in each export opens the side file; Close() lets the next
+                // export open it again. The identification and setup sections, when both
+                // redirected, share that writer.
                 if (!bRedirectionExists)
                 {
                     CreateRedirectionFile();
@@ -399,6 +400,7 @@ namespace Agilent.B1500.Transport.CSVExport
             {
                 redirectionStream.Close();
                 redirectionStream = null;
+                bRedirectionExists = false;
             }
             // When a section was written, currentStream refers to one of the two writers already
             // closed above. Closing a StreamWriter a second time has no further effect.
