@@ -354,11 +354,11 @@ namespace Agilent.B1500.Transport.CSVExport
         {
             string strFileName = string.Empty;
             string strextnReference = GetExtension();
-            strFileName = fileName.ToUpper(CultureInfo.InvariantCulture);
+            strFileName = fileName;
             // When fileExtension is empty, EndsWith("") is true, Remove takes zero characters, and
-            // the name comes back unchanged. When the suffix does not match, the upper-cased copy
-            // of the name is returned.
-            bool bIgnorCaseMatch = strFileName.EndsWith(strextnReference);
+            // the name comes back unchanged. When the suffix does not match, the name is returned
+            // as it was given.
+            bool bIgnorCaseMatch = strFileName.ToUpper(CultureInfo.InvariantCulture).EndsWith(strextnReference);
             if (bIgnorCaseMatch)
             {
                 // For example, "run.Csv" with ".CSV" gives a start of 7 - 4 = 3 and a count of 4,
