@@ -15,7 +15,7 @@ namespace Agilent.B1500.Transport
             this.value = value;
         }
 
-        public string Name { get; set; } = string.Empty;
+        public string Name { get; }
 
         public object GetValue()
         {
@@ -95,7 +95,7 @@ namespace Agilent.B1500.Transport
             this.setup = setup;
         }
 
-        public string Title { get; set; } = string.Empty;
+        public string Title { get; }
 
         public object GetSetup()
         {
