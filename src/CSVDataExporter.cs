@@ -161,6 +161,11 @@ namespace Agilent.B1500.Transport.CSVExport
             {
                 throw new CSVDataExportException(e);
             }
+            finally
+            {
+                // A failed export releases its files as well.
+                Close();
+            }
             return true;
         }
 
@@ -183,8 +188,15 @@ namespace Agilent.B1500.Transport.CSVExport
                         // The writer buffers its output, so it must be flushed before the
                         // MemoryStream holds the text. The writer is left open so the returned
                         // stream stays usable, and the stream's position is left at the end of the
-                        // written data.
+                        // written data. The side file's writer is closed, as Close() does, so the
+                        // file holds its rows and the next export opens it again.
                         csvStream.Flush();
+                        if (redirectionStream != null)
+                        {
+                            redirectionStream.Close();
+                            redirectionStream = null;
+                            bRedirectionExists = false;
+                        }
                         return this.temporaryStream;
                     }
                 }
@@ -1540,6 +1552,13 @@ namespace Agilent.B1500.Transport.CSVExport
         /// </summary>
         private void ArrangeDataNamesinDataDisplay()
         {
+            // Names collected by an earlier export are dropped, so each export follows its own
+            // data and display options.
+            this.dataDisplayXDataNames.Clear();
+            this.dataDisplayYDataNames.Clear();
+            this.dataDisplayListDataNames.Clear();
+            this.dataDisplayScalarDataNames.Clear();
+            this.orderedDataNames.Clear();
             if (this.dataPackage != null)
             {
                 AnalysisSetup analysisSetup = this.dataPackage.AnalysisSetup;

@@ -178,6 +178,25 @@ public class CSVDataExporterTests : IDisposable
 
         Assert.Equal(IdentificationAndSetup + MeasuredData, Encoding.UTF8.GetString(stream.ToArray()));
         Assert.Equal(string.Empty, exporter.GetFilesForIndexing(false));
+
+        // Redirected sections go to STREAM-s.csv in the working directory, whole when each export returns.
+        var settings = Settings();
+        settings.IdentificationRedirectData = true;
+        settings.SetupDataSectionRedirect = true;
+        exporter.ExportSettings = settings;
+        string workingDirectory = Directory.GetCurrentDirectory();
+        Directory.SetCurrentDirectory(dir);
+        try
+        {
+            Assert.Equal(MeasuredData, Encoding.UTF8.GetString(exporter.ExporttoStream(false).ToArray()));
+            Assert.Equal(IdentificationAndSetup, File.ReadAllText(Path.Combine(dir, "STREAM-s.csv")));
+            exporter.ExporttoStream(true);
+            Assert.Equal(IdentificationAndSetup + IdentificationAndSetup, File.ReadAllText(Path.Combine(dir, "STREAM-s.csv")));
+        }
+        finally
+        {
+            Directory.SetCurrentDirectory(workingDirectory);
+        }
     }
 
     [Fact]
