@@ -876,12 +876,12 @@ namespace Agilent.B1500.Transport.CSVExport
             object o = setupPackage.GetSetup();
             if (o is ApplicationTestSetup)
             {
-                ApplicationTestSetup appTestSetup = (o) as ApplicationTestSetup;
+                ApplicationTestSetup appTestSetup = o as ApplicationTestSetup;
                 testParameters = appTestSetup.TestParameters;
             }
             else if (o is PrimitiveTestSetup)
             {
-                PrimitiveTestSetup pTestSetup = (o) as PrimitiveTestSetup;
+                PrimitiveTestSetup pTestSetup = o as PrimitiveTestSetup;
                 testParameters = pTestSetup.TestParameters;
             }
 
@@ -969,7 +969,7 @@ namespace Agilent.B1500.Transport.CSVExport
 
             if (nColumnCount > 0)
             {
-                dvc = (dataVectors[0] as DataVector).Data;
+                dvc = dataVectors[0].Data;
                 nRows = dvc.Count;
             }
 
@@ -1001,12 +1001,12 @@ namespace Agilent.B1500.Transport.CSVExport
 
             for (int i = 0; i < nColumnCount; i++)
             {
-                dataVector = (dataVectors[i] as DataVector).Data;
+                dataVector = dataVectors[i].Data;
                 strTmp = string.Empty;
                 int nLastRowIndex = nRows - 1;
                 for (int j = 0; j < nRows; j++)
                 {
-                    double dblTmp = (dataVector[j] as Data).Value;
+                    double dblTmp = dataVector[j].Value;
                     string data = string.Empty;
                     // A NaN or infinite point becomes an empty cell, so the columns stay aligned.
                     if (IsNanOrInfinity(dblTmp))
@@ -1033,17 +1033,17 @@ namespace Agilent.B1500.Transport.CSVExport
                 // header order built above.
                 if (exportOptions.MeasurementDataSectionDimensions)
                 {
-                    int nDimension1 = (dataVectors[i] as DataVector).Dimension1;
-                    strData = nDimension1.ToString(CultureInfo.InvariantCulture) + delimiter + (dataVectors[i] as DataVector).Dimension2.ToString(CultureInfo.InvariantCulture) + delimiter;
+                    int nDimension1 = dataVectors[i].Dimension1;
+                    strData = nDimension1.ToString(CultureInfo.InvariantCulture) + delimiter + dataVectors[i].Dimension2.ToString(CultureInfo.InvariantCulture) + delimiter;
                 }
 
                 if (exportOptions.MeasurementDataSectionDatanames)
                 {
-                    strData += GetFormattedData((dataVectors[i] as DataVector).Name) + delimiter;
+                    strData += GetFormattedData(dataVectors[i].Name) + delimiter;
                 }
                 if (exportOptions.MeasurementDataSectionDataUnits)
                 {
-                    strData += GetFormattedData((dataVectors[i] as DataVector).PhysicalUnit) + delimiter;
+                    strData += GetFormattedData(dataVectors[i].PhysicalUnit) + delimiter;
                 }
                 strData += strTmp;
 
@@ -1073,13 +1073,13 @@ namespace Agilent.B1500.Transport.CSVExport
             DataReadOnlyCollection dvc = null;
             int nRows = 0;
 
-            int nDim1 = (dataVectors[0] as DataVector).Dimension1;
-            int nDim2 = (dataVectors[0] as DataVector).Dimension2;
+            int nDim1 = dataVectors[0].Dimension1;
+            int nDim2 = dataVectors[0].Dimension2;
 
 
             if (nColumnCount > 0)
             {
-                dvc = (dataVectors[0] as DataVector).Data;
+                dvc = dataVectors[0].Data;
                 nRows = dvc.Count;
             }
 
@@ -1115,13 +1115,13 @@ namespace Agilent.B1500.Transport.CSVExport
             {
                 for (int i = 0; i < nColumnCount; i++)
                 {
-                    dataVector = (dataVectors[i] as DataVector).Data;
+                    dataVector = dataVectors[i].Data;
                     strTmp = string.Empty;
                     // Block j starts at point j * nDim1. For example, nDim1 = 3 and 6 points:
                     // block 0 is points 0 to 2 and block 1 is points 3 to 5.
                     for (int k = j * nDim1; k < nRows; k++)
                     {
-                        double dblval = (dataVector[k] as Data).Value;
+                        double dblval = dataVector[k].Value;
                         string data = string.Empty;
 
                         if (IsNanOrInfinity(dblval))
@@ -1141,7 +1141,7 @@ namespace Agilent.B1500.Transport.CSVExport
                             strData = string.Empty;
                             if (exportOptions.MeasurementDataSectionDimensions)
                             {
-                                int nDimension1 = (dataVectors[i] as DataVector).Dimension1;
+                                int nDimension1 = dataVectors[i].Dimension1;
                                 // The second dimension column holds the one-based block number,
                                 // not the vector's own Dimension2.
                                 strData = nDimension1.ToString(CultureInfo.InvariantCulture) + delimiter + (j+1).ToString() + delimiter;
@@ -1149,11 +1149,11 @@ namespace Agilent.B1500.Transport.CSVExport
 
                             if (exportOptions.MeasurementDataSectionDatanames)
                             {
-                                strData += GetFormattedData((dataVectors[i] as DataVector).Name) + delimiter;
+                                strData += GetFormattedData(dataVectors[i].Name) + delimiter;
                             }
                             if (exportOptions.MeasurementDataSectionDataUnits)
                             {
-                                strData += GetFormattedData((dataVectors[i] as DataVector).PhysicalUnit) + delimiter;
+                                strData += GetFormattedData(dataVectors[i].PhysicalUnit) + delimiter;
                             }
                             strData += strTmp;
 
@@ -1269,7 +1269,7 @@ namespace Agilent.B1500.Transport.CSVExport
             }
             if (nColumns > 0)
             {
-                DataReadOnlyCollection dvc = (dataVectors[0] as DataVector).Data;
+                DataReadOnlyCollection dvc = dataVectors[0].Data;
                 // The row count comes from the first vector, so every other vector is indexed up
                 // to that count.
                 int nRows = dvc.Count;
@@ -1429,7 +1429,7 @@ namespace Agilent.B1500.Transport.CSVExport
             }
             if (nColumns > 0)
             {
-                DataReadOnlyCollection dvc = (dataVectors[0] as DataVector).Data;
+                DataReadOnlyCollection dvc = dataVectors[0].Data;
                 int nRows = dvc.Count;
                 for (int j = 0; j < nDim1; j++)
                 {
@@ -1500,7 +1500,7 @@ namespace Agilent.B1500.Transport.CSVExport
             if (this.dataPackage != null)
             {
                 DataVectorReadOnlyCollection dataVectors = this.dataPackage.DataVectors;
-                string[] dataNames = (string[])(orderedDataNames.ToArray(typeof(string)));
+                string[] dataNames = (string[])orderedDataNames.ToArray(typeof(string));
                 int nLen = dataNames.Length;
                 DataVectorCollection orderedDVC = new DataVectorCollection();
                 DataVector dv = null;
@@ -1511,7 +1511,7 @@ namespace Agilent.B1500.Transport.CSVExport
                     {
                         // The Contains check keeps a vector from being written twice when its name
                         // appears more than once in the ordered list.
-                        if (!(orderedDVC.Contains(dv)))
+                        if (!orderedDVC.Contains(dv))
                         {
                             orderedDVC.Add(dv);
                         }
