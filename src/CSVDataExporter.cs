@@ -364,9 +364,8 @@ namespace Agilent.B1500.Transport.CSVExport
 
         private string GetFileNameWithOutExtn()
         {
-            string strFileName = string.Empty;
             string strextnReference = GetExtension();
-            strFileName = fileName;
+            string strFileName = fileName;
             // When fileExtension is empty, EndsWith("") is true, Remove takes zero characters, and
             // the name comes back unchanged. When the suffix does not match, the name is returned
             // as it was given.
@@ -720,7 +719,6 @@ namespace Agilent.B1500.Transport.CSVExport
                     {
                         strTmp = paramValue.ToString();
                     }
-                    i = nParameterCount;
                     break;
                 }
             }
@@ -806,8 +804,7 @@ namespace Agilent.B1500.Transport.CSVExport
             // Booleans are written as "true" and "false" instead of .NET's "True" and "False".
             if (targetValue is System.Boolean)
             {
-                string strTmp = strValue.ToLower();
-                strValue = strTmp;
+                strValue = strValue.ToLower();
             }
             else if (targetValue is System.Double)
             {
@@ -853,12 +850,10 @@ namespace Agilent.B1500.Transport.CSVExport
         /// </summary>
         private void WriteFormattedDUTParameterData()
         {
-            string paramValue = string.Empty;
             if (setupPackage.GetSetup() is ApplicationTestSetup)
             {
                 ApplicationTestSetup appTestSetup = setupPackage.GetSetup() as ApplicationTestSetup;
-                ParameterReadOnlyCollection dutParameters = null;
-                dutParameters = appTestSetup.DutParameters;
+                ParameterReadOnlyCollection dutParameters = appTestSetup.DutParameters;
                 if (dutParameters != null)
                 {
                     string strTmp = CSVDataExportTraits.GetDUTParameterTagName(false) + delimiter;
@@ -941,8 +936,7 @@ namespace Agilent.B1500.Transport.CSVExport
                 AnalysisSetup analysisSetup = this.dataPackage.AnalysisSetup;
                 if (analysisSetup != null)
                 {
-                    ParameterReadOnlyCollection analysisParameters = null;
-                    analysisParameters = analysisSetup.Parameters;
+                    ParameterReadOnlyCollection analysisParameters = analysisSetup.Parameters;
                     if (analysisParameters != null)
                     {
                         string strTmp = CSVDataExportTraits.GetAnalysisParameterTagName(false) + delimiter;
@@ -964,13 +958,11 @@ namespace Agilent.B1500.Transport.CSVExport
             int nColumnCount = dataVectors.Count;
             string strTmp = string.Empty;
             string strTag = string.Empty;
-            DataReadOnlyCollection dvc = null;
             int nRows = 0;
 
             if (nColumnCount > 0)
             {
-                dvc = dataVectors[0].Data;
-                nRows = dvc.Count;
+                nRows = dataVectors[0].Data.Count;
             }
 
             if (exportOptions.MeasurementDataSectionTagInformation)
@@ -1033,8 +1025,7 @@ namespace Agilent.B1500.Transport.CSVExport
                 // header order built above.
                 if (exportOptions.MeasurementDataSectionDimensions)
                 {
-                    int nDimension1 = dataVectors[i].Dimension1;
-                    strData = nDimension1.ToString(CultureInfo.InvariantCulture) + delimiter + dataVectors[i].Dimension2.ToString(CultureInfo.InvariantCulture) + delimiter;
+                    strData = dataVectors[i].Dimension1.ToString(CultureInfo.InvariantCulture) + delimiter + dataVectors[i].Dimension2.ToString(CultureInfo.InvariantCulture) + delimiter;
                 }
 
                 if (exportOptions.MeasurementDataSectionDatanames)
@@ -1070,7 +1061,6 @@ namespace Agilent.B1500.Transport.CSVExport
             int nColumnCount = dataVectors.Count;
             string strTmp = string.Empty;
             string strTag = string.Empty;
-            DataReadOnlyCollection dvc = null;
             int nRows = 0;
 
             int nDim1 = dataVectors[0].Dimension1;
@@ -1079,8 +1069,7 @@ namespace Agilent.B1500.Transport.CSVExport
 
             if (nColumnCount > 0)
             {
-                dvc = dataVectors[0].Data;
-                nRows = dvc.Count;
+                nRows = dataVectors[0].Data.Count;
             }
 
             if (exportOptions.MeasurementDataSectionTagInformation)
@@ -1141,10 +1130,9 @@ namespace Agilent.B1500.Transport.CSVExport
                             strData = string.Empty;
                             if (exportOptions.MeasurementDataSectionDimensions)
                             {
-                                int nDimension1 = dataVectors[i].Dimension1;
                                 // The second dimension column holds the one-based block number,
                                 // not the vector's own Dimension2.
-                                strData = nDimension1.ToString(CultureInfo.InvariantCulture) + delimiter + (j+1).ToString() + delimiter;
+                                strData = dataVectors[i].Dimension1.ToString(CultureInfo.InvariantCulture) + delimiter + (j+1).ToString() + delimiter;
                             }
 
                             if (exportOptions.MeasurementDataSectionDatanames)
@@ -1269,10 +1257,9 @@ namespace Agilent.B1500.Transport.CSVExport
             }
             if (nColumns > 0)
             {
-                DataReadOnlyCollection dvc = dataVectors[0].Data;
                 // The row count comes from the first vector, so every other vector is indexed up
                 // to that count.
-                int nRows = dvc.Count;
+                int nRows = dataVectors[0].Data.Count;
                 for (int j = 0; j < nRows; j++)
                 {
                     string data = string.Empty;
@@ -1429,8 +1416,7 @@ namespace Agilent.B1500.Transport.CSVExport
             }
             if (nColumns > 0)
             {
-                DataReadOnlyCollection dvc = dataVectors[0].Data;
-                int nRows = dvc.Count;
+                int nRows = dataVectors[0].Data.Count;
                 for (int j = 0; j < nDim1; j++)
                 {
                     string data = string.Empty;
@@ -1564,12 +1550,10 @@ namespace Agilent.B1500.Transport.CSVExport
                 AnalysisSetup analysisSetup = this.dataPackage.AnalysisSetup;
                 if (analysisSetup != null)
                 {
-                    ParameterReadOnlyCollection analysisParameters = null;
-                    analysisParameters = analysisSetup.Parameters;
+                    ParameterReadOnlyCollection analysisParameters = analysisSetup.Parameters;
                     if (analysisParameters != null)
                     {
                         int nCount = analysisParameters.Count;
-                        ArrayList xylist = new ArrayList();
                         string name = string.Empty;
                         object value = null;
                         string dataValue = string.Empty;

@@ -203,9 +203,7 @@ namespace Agilent.B1500.Transport.CSVExport
         public static string GetDimension1TagName()
         {
             // The dimension tags take no layout flag and are the same in both layouts.
-            string analysisStartTag = string.Empty;
-            analysisStartTag = "Dimension1";
-            return analysisStartTag;
+            return "Dimension1";
 
         }
 
@@ -215,9 +213,7 @@ namespace Agilent.B1500.Transport.CSVExport
         /// <returns></returns>
         public static string GetDimension2TagName()
         {
-            string analysisStartTag = string.Empty;
-            analysisStartTag = "Dimension2";
-            return analysisStartTag;
+            return "Dimension2";
 
         }
 
