@@ -13,7 +13,7 @@ namespace Agilent.B1500.Transport.CSVExport
         /// the most recent export on any instance chose.
         /// </summary>
         private static string delimiter = string.Empty;
-        private const string strRedirectionPrefix = "-s";
+        private const string strRedirectionSuffix = "-s";
         private string fileName = string.Empty;
         public const string ToStreamString = "STREAM";
         private MeasurementData dataPackage;
@@ -33,7 +33,7 @@ namespace Agilent.B1500.Transport.CSVExport
         private MemoryStream temporaryStream;
         private string fileExtension = string.Empty;
         private string strIndexingFileName = string.Empty;
-        private string[] excludeOptions = { ",", " ", "\t", "\n" };
+        private string[] delimitersAndNewLine = { ",", " ", "\t", "\n" };
         private ArrayList dataDisplayXDataNames = new ArrayList();
         private ArrayList dataDisplayYDataNames = new ArrayList();
         private ArrayList dataDisplayListDataNames = new ArrayList();
@@ -374,9 +374,9 @@ namespace Agilent.B1500.Transport.CSVExport
             {
                 // For example, "run.Csv" with ".CSV" gives a start of 7 - 4 = 3 and a count of 4,
                 // leaving "run" in its original case.
-                int nCharCount = fileName.Length - strextnReference.Length;
-                int nIndex = strextnReference.Length;
-                strFileName = fileName.Remove(nCharCount, nIndex);//Insensitive remove.
+                int nIndex = fileName.Length - strextnReference.Length;
+                int nCharCount = strextnReference.Length;
+                strFileName = fileName.Remove(nIndex, nCharCount);//Insensitive remove.
             }
             return strFileName;
 
@@ -391,7 +391,7 @@ namespace Agilent.B1500.Transport.CSVExport
                     string strFileName = GetFileNameWithOutExtn();
                     // For example, "run.csv" with a comma delimiter yields "run-s.csv" as the side
                     // file. The name is computed once and kept for later exports.
-                    redirectionFileName = strFileName + strRedirectionPrefix + this.fileExtension;
+                    redirectionFileName = strFileName + strRedirectionSuffix + this.fileExtension;
                 }
             }
             catch
@@ -492,11 +492,11 @@ namespace Agilent.B1500.Transport.CSVExport
         {
             bool bRet = false;
 
-            int nLen = excludeOptions.Length;
+            int nLen = delimitersAndNewLine.Length;
 
             for (int i = 0; i < nLen; i++)
             {
-                if (strVal.IndexOf(excludeOptions[i]) >= 0)
+                if (strVal.IndexOf(delimitersAndNewLine[i]) >= 0)
                 {
                     bRet = true;
                     break;
@@ -694,20 +694,20 @@ namespace Agilent.B1500.Transport.CSVExport
             string strTmp = string.Empty;
 
             int nParameterCount = dataPackage.MetaData.Parameters.Count;
-            int ndateTimeIsSet = 0;
+            int nDateTimePart = 0;
 
             // Date and time are both read from the single RecordTime parameter and then split by
-            // the flag set here.
+            // the part chosen here.
             if (paramName == "TestRecord.Time")
             {
                 paramName = "TestRecord.RecordTime";
-                ndateTimeIsSet = 1;
+                nDateTimePart = 1;
 
             }
             else if (paramName == "TestRecord.Date")
             {
                 paramName = "TestRecord.RecordTime";
-                ndateTimeIsSet = 2;
+                nDateTimePart = 2;
             }
 
             for (int i = 0; i < nParameterCount; i++)
@@ -725,7 +725,7 @@ namespace Agilent.B1500.Transport.CSVExport
 
             // Any value other than 0, 1 or 2 is impossible here, because only those three are ever
             // assigned above.
-            switch (ndateTimeIsSet)
+            switch (nDateTimePart)
             {
                 case 0:
                     strRet = strTmp;
@@ -890,18 +890,18 @@ namespace Agilent.B1500.Transport.CSVExport
         /// <summary>
         /// strTag already ends with the delimiter, so each tagged line reads tag, delimiter, value.
         /// </summary>
-        private void WriteFormattedParameters(ParameterReadOnlyCollection testParameters, string strTag)
+        private void WriteFormattedParameters(ParameterReadOnlyCollection parameters, string strTag)
         {
             string paramData = string.Empty;
             Parameter param = null;
-            int count = testParameters.Count;
+            int count = parameters.Count;
 
             ArrayList paramlist = new ArrayList();
             string name = string.Empty;
             object value = null;
             for (int i = 0; i < count; i++)
             {
-                param = testParameters[i];
+                param = parameters[i];
                 name = param.Name;
                 value = param.GetValue();
                 this.AddValue(ref paramlist, name, value);
@@ -1492,7 +1492,7 @@ namespace Agilent.B1500.Transport.CSVExport
                 DataVector dv = null;
                 for (int i = 0; i < nLen; i++)
                 {
-                    dv = GetOrderedDataVectors(dataVectors, dataNames[i]);
+                    dv = GetDataVectorByName(dataVectors, dataNames[i]);
                     if (dv != null)
                     {
                         // The Contains check keeps a vector from being written twice when its name
@@ -1586,29 +1586,29 @@ namespace Agilent.B1500.Transport.CSVExport
         /// The parameter name is compared with each category tag in turn. Only the first match
         /// stores the value, and a name matching no tag is ignored.
         /// </summary>
-        private void InsertValidatedDataName(string dataName, string dataValue)
+        private void InsertValidatedDataName(string parameterName, string dataName)
         {
             for (int nIndex = 0; nIndex < nDataDisplayDataNameCategories; nIndex++)
             {
-                bool bRetStatus = this.IsIndexForDataNames(dataName, nIndex);
+                bool bRetStatus = this.IsIndexForDataNames(parameterName, nIndex);
                 if (bRetStatus)
                 {
                     switch (nIndex)
                     {
                         case 0: //GetXAxisDataNameParameterTag()
-                            this.dataDisplayXDataNames.Add(dataValue);
+                            this.dataDisplayXDataNames.Add(dataName);
                             return;
 
                         case 1: // GetYAxisDataNameParameterTag()
-                            this.dataDisplayYDataNames.Add(dataValue);
+                            this.dataDisplayYDataNames.Add(dataName);
                             return;
 
                         case 2:
-                            this.dataDisplayListDataNames.Add(dataValue);
+                            this.dataDisplayListDataNames.Add(dataName);
                             return;
 
                         case 3:
-                            this.dataDisplayScalarDataNames.Add(dataValue);
+                            this.dataDisplayScalarDataNames.Add(dataName);
                             return;
 
                         default:
@@ -1618,7 +1618,7 @@ namespace Agilent.B1500.Transport.CSVExport
             }
         }
 
-        private bool IsIndexForDataNames(string dataName, int nIndex)
+        private bool IsIndexForDataNames(string parameterName, int nIndex)
         {
             bool bRet = false;
             string strCompName = string.Empty;
@@ -1643,7 +1643,7 @@ namespace Agilent.B1500.Transport.CSVExport
 
             // Tags are compared as whole names. CompareTo uses culture-aware comparison, with zero
             // meaning equal.
-            if (strCompName.CompareTo(dataName) == 0)
+            if (strCompName.CompareTo(parameterName) == 0)
             {
                 bRet = true;
             }
@@ -1701,7 +1701,7 @@ namespace Agilent.B1500.Transport.CSVExport
         /// <summary>
         /// This returns the first vector whose name matches exactly, or null when none does.
         /// </summary>
-        private DataVector GetOrderedDataVectors(DataVectorReadOnlyCollection dataVectors, string dataName)
+        private DataVector GetDataVectorByName(DataVectorReadOnlyCollection dataVectors, string dataName)
         {
             int nCount = dataVectors.Count;
             DataVector retDataVector = null;
