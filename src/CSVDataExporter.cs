@@ -1171,48 +1171,48 @@ namespace Agilent.B1500.Transport.CSVExport
                 return;
             }
             int nColumns = dataVectors.Count;
-            string strData = string.Empty;
-            string strData1 = string.Empty;
-            string strData2 = string.Empty;
-            string strData3 = string.Empty;
+            string strDimension1Row = string.Empty;
+            string strDimension2Row = string.Empty;
+            string strDataNamesRow = string.Empty;
+            string strDataUnitsRow = string.Empty;
             string strTmp = string.Empty;
             // The last column gets no trailing delimiter in any header or data row.
-            int nIndex = nColumns - 1;
+            int nLastColumnIndex = nColumns - 1;
             for (int i = 0; i < nColumns; i++)
             {
                 if (exportOptions.MeasurementDataSectionDimensions)
                 {
-                    if (i == nIndex)
+                    if (i == nLastColumnIndex)
                     {
-                        strData += dataVectors[i].Dimension1.ToString(CultureInfo.InvariantCulture);
-                        strData1 += dataVectors[i].Dimension2.ToString(CultureInfo.InvariantCulture);
+                        strDimension1Row += dataVectors[i].Dimension1.ToString(CultureInfo.InvariantCulture);
+                        strDimension2Row += dataVectors[i].Dimension2.ToString(CultureInfo.InvariantCulture);
                     }
                     else
                     {
-                        strData += dataVectors[i].Dimension1.ToString(CultureInfo.InvariantCulture) + delimiter;
-                        strData1 += dataVectors[i].Dimension2.ToString(CultureInfo.InvariantCulture) + delimiter;
+                        strDimension1Row += dataVectors[i].Dimension1.ToString(CultureInfo.InvariantCulture) + delimiter;
+                        strDimension2Row += dataVectors[i].Dimension2.ToString(CultureInfo.InvariantCulture) + delimiter;
                     }
                 }
                 if (exportOptions.MeasurementDataSectionDatanames)
                 {
-                    if (i == nIndex)
+                    if (i == nLastColumnIndex)
                     {
-                        strData2 += GetFormattedData(dataVectors[i].Name);
+                        strDataNamesRow += GetFormattedData(dataVectors[i].Name);
                     }
                     else
                     {
-                        strData2 += GetFormattedData(dataVectors[i].Name) + delimiter;
+                        strDataNamesRow += GetFormattedData(dataVectors[i].Name) + delimiter;
                     }
                 }
                 if (exportOptions.MeasurementDataSectionDataUnits)
                 {
-                    if (i == nIndex)
+                    if (i == nLastColumnIndex)
                     {
-                        strData3 += GetFormattedData(dataVectors[i].PhysicalUnit);
+                        strDataUnitsRow += GetFormattedData(dataVectors[i].PhysicalUnit);
                     }
                     else
                     {
-                        strData3 += GetFormattedData(dataVectors[i].PhysicalUnit) + delimiter;
+                        strDataUnitsRow += GetFormattedData(dataVectors[i].PhysicalUnit) + delimiter;
                     }
                 }
             }
@@ -1223,19 +1223,19 @@ namespace Agilent.B1500.Transport.CSVExport
             {
                 if (exportOptions.MeasurementDataSectionDimensions)
                 {
-                    strTmp = CSVDataExportTraits.GetDimension1TagName() + delimiter + strData;
+                    strTmp = CSVDataExportTraits.GetDimension1TagName() + delimiter + strDimension1Row;
                     this.csvStream.WriteLine(strTmp);
-                    strTmp = CSVDataExportTraits.GetDimension2TagName() + delimiter + strData1;
+                    strTmp = CSVDataExportTraits.GetDimension2TagName() + delimiter + strDimension2Row;
                     this.csvStream.WriteLine(strTmp);
                 }
                 if (exportOptions.MeasurementDataSectionDatanames)
                 {
-                    strTmp = CSVDataExportTraits.GetDataNamesTagName(false) + delimiter + strData2;
+                    strTmp = CSVDataExportTraits.GetDataNamesTagName(false) + delimiter + strDataNamesRow;
                     this.csvStream.WriteLine(strTmp);
                 }
                 if (exportOptions.MeasurementDataSectionDataUnits)
                 {
-                    strTmp = CSVDataExportTraits.GetDataUnitTagName(false) + delimiter + strData3;
+                    strTmp = CSVDataExportTraits.GetDataUnitTagName(false) + delimiter + strDataUnitsRow;
                     this.csvStream.WriteLine(strTmp);
                 }
             }
@@ -1243,16 +1243,16 @@ namespace Agilent.B1500.Transport.CSVExport
             {
                 if (exportOptions.MeasurementDataSectionDimensions)
                 {
-                    this.csvStream.WriteLine(strData);
-                    this.csvStream.WriteLine(strData1);
+                    this.csvStream.WriteLine(strDimension1Row);
+                    this.csvStream.WriteLine(strDimension2Row);
                 }
                 if (exportOptions.MeasurementDataSectionDatanames)
                 {
-                    this.csvStream.WriteLine(strData2);
+                    this.csvStream.WriteLine(strDataNamesRow);
                 }
                 if (exportOptions.MeasurementDataSectionDataUnits)
                 {
-                    this.csvStream.WriteLine(strData3);
+                    this.csvStream.WriteLine(strDataUnitsRow);
                 }
             }
             if (nColumns > 0)
@@ -1276,7 +1276,7 @@ namespace Agilent.B1500.Transport.CSVExport
                         {
                             strdata = dblval.ToString(CultureInfo.InvariantCulture);
                         }
-                        if (i == nIndex)
+                        if (i == nLastColumnIndex)
                         {
                             data += strdata;
                         }
@@ -1320,12 +1320,12 @@ namespace Agilent.B1500.Transport.CSVExport
             }
 
             int nColumns = dataVectors.Count;
-            string strData = string.Empty;
-            string strData1 = string.Empty;
-            string strData2 = string.Empty;
-            string strData3 = string.Empty;
+            string strDimension1Row = string.Empty;
+            string strDimension2Row = string.Empty;
+            string strDataNamesRow = string.Empty;
+            string strDataUnitsRow = string.Empty;
             string strTmp = string.Empty;
-            int nIndex = nColumns - 1;
+            int nLastColumnIndex = nColumns - 1;
             
             int nDim1 = dataVectors[0].Dimension1;
             int nDim2 = dataVectors[0].Dimension2;
@@ -1340,39 +1340,39 @@ namespace Agilent.B1500.Transport.CSVExport
                     {
                         // Only the very last header cell, the last vector in the last block, has
                         // no trailing delimiter.
-                        if (i == nIndex && j == nDim2)
+                        if (i == nLastColumnIndex && j == nDim2)
                         {
-                            strData += dataVectors[i].Dimension1.ToString(CultureInfo.InvariantCulture);
+                            strDimension1Row += dataVectors[i].Dimension1.ToString(CultureInfo.InvariantCulture);
                             // The Dimension2 header row holds the one-based block number for each
                             // column.
-                            strData1 += j.ToString();
+                            strDimension2Row += j.ToString();
                         }
                         else
                         {
-                            strData += dataVectors[i].Dimension1.ToString(CultureInfo.InvariantCulture) + delimiter;
-                            strData1 += j.ToString() + delimiter;
+                            strDimension1Row += dataVectors[i].Dimension1.ToString(CultureInfo.InvariantCulture) + delimiter;
+                            strDimension2Row += j.ToString() + delimiter;
                         }
                     }
                     if (exportOptions.MeasurementDataSectionDatanames)
                     {
-                        if (i == nIndex && j == nDim2)
+                        if (i == nLastColumnIndex && j == nDim2)
                         {
-                            strData2 += GetFormattedData(dataVectors[i].Name);
+                            strDataNamesRow += GetFormattedData(dataVectors[i].Name);
                         }
                         else
                         {
-                            strData2 += GetFormattedData(dataVectors[i].Name) + delimiter;
+                            strDataNamesRow += GetFormattedData(dataVectors[i].Name) + delimiter;
                         }
                     }
                     if (exportOptions.MeasurementDataSectionDataUnits)
                     {
-                        if (i == nIndex && j == nDim2)
+                        if (i == nLastColumnIndex && j == nDim2)
                         {
-                            strData3 += GetFormattedData(dataVectors[i].PhysicalUnit);
+                            strDataUnitsRow += GetFormattedData(dataVectors[i].PhysicalUnit);
                         }
                         else
                         {
-                            strData3 += GetFormattedData(dataVectors[i].PhysicalUnit) + delimiter;
+                            strDataUnitsRow += GetFormattedData(dataVectors[i].PhysicalUnit) + delimiter;
                         }
                     }
                 }
@@ -1382,19 +1382,19 @@ namespace Agilent.B1500.Transport.CSVExport
             {
                 if (exportOptions.MeasurementDataSectionDimensions)
                 {
-                    strTmp = CSVDataExportTraits.GetDimension1TagName() + delimiter + strData;
+                    strTmp = CSVDataExportTraits.GetDimension1TagName() + delimiter + strDimension1Row;
                     this.csvStream.WriteLine(strTmp);
-                    strTmp = CSVDataExportTraits.GetDimension2TagName() + delimiter + strData1;
+                    strTmp = CSVDataExportTraits.GetDimension2TagName() + delimiter + strDimension2Row;
                     this.csvStream.WriteLine(strTmp);
                 }
                 if (exportOptions.MeasurementDataSectionDatanames)
                 {
-                    strTmp = CSVDataExportTraits.GetDataNamesTagName(false) + delimiter + strData2;
+                    strTmp = CSVDataExportTraits.GetDataNamesTagName(false) + delimiter + strDataNamesRow;
                     this.csvStream.WriteLine(strTmp);
                 }
                 if (exportOptions.MeasurementDataSectionDataUnits)
                 {
-                    strTmp = CSVDataExportTraits.GetDataUnitTagName(false) + delimiter + strData3;
+                    strTmp = CSVDataExportTraits.GetDataUnitTagName(false) + delimiter + strDataUnitsRow;
                     this.csvStream.WriteLine(strTmp);
                 }
             }
@@ -1402,16 +1402,16 @@ namespace Agilent.B1500.Transport.CSVExport
             {
                 if (exportOptions.MeasurementDataSectionDimensions)
                 {
-                    this.csvStream.WriteLine(strData);
-                    this.csvStream.WriteLine(strData1);
+                    this.csvStream.WriteLine(strDimension1Row);
+                    this.csvStream.WriteLine(strDimension2Row);
                 }
                 if (exportOptions.MeasurementDataSectionDatanames)
                 {
-                    this.csvStream.WriteLine(strData2);
+                    this.csvStream.WriteLine(strDataNamesRow);
                 }
                 if (exportOptions.MeasurementDataSectionDataUnits)
                 {
-                    this.csvStream.WriteLine(strData3);
+                    this.csvStream.WriteLine(strDataUnitsRow);
                 }
             }
             if (nColumns > 0)
@@ -1450,7 +1450,7 @@ namespace Agilent.B1500.Transport.CSVExport
                                     strdata = dblval.ToString(CultureInfo.InvariantCulture);
                                 }
                             }
-                            if (i == nIndex && l == nDim2 - 1)
+                            if (i == nLastColumnIndex && l == nDim2 - 1)
                             {
                                 data += strdata;
                             }
