@@ -540,7 +540,7 @@ namespace Agilent.B1500.Transport.CSVExport
                     // still wrapped in double quotes so it stays in one field.
                     if (IsDelimiterOrNewLine(strData))
                     {
-                        strModified = "\"" + strData + "\"";
+                        strModified = prefixDefaultQuotation + strData + suffixDefaultQuotation;
                     }
                 }
             }
