@@ -766,8 +766,8 @@ namespace Agilent.B1500.Transport.CSVExport
         }
 
         /// <summary>
-        /// A repeated name keeps its first position in the list, and the later value overwrites the
-        /// earlier one.
+        /// A repeated name keeps its first position in the list, and the later value is added to the
+        /// same line after the earlier one.
         /// </summary>
         private void AddValue(ref ArrayList parameters, string targetName, object targetValue)
         {
